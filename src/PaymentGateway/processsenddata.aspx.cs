@@ -2050,13 +2050,13 @@ namespace FT.PaymentGateway
                 byte[] vTranReqID = Encoding.ASCII.GetBytes(sTranReqID);
 
                 byte[] vBuffer = new byte[97];
-                Buffer.BlockCopy(vMsgCode, 0, vBuffer, 7, vMsgCode.Length);
-                Buffer.BlockCopy(vDealerCode, 0, vBuffer, 24, vDealerCode.Length);
-                Buffer.BlockCopy(vDealerId, 0, vBuffer, 30, vDealerId.Length);
-                Buffer.BlockCopy(vGroupCode, 0, vBuffer, 46, vGroupCode.Length);
-                Buffer.BlockCopy(vGroupId, 0, vBuffer, 52, vGroupId.Length);
-                Buffer.BlockCopy(vRequestType, 0, vBuffer, 68, vRequestType.Length);
-                Buffer.BlockCopy(vTranReqID, 0, vBuffer, 72, vTranReqID.Length);
+                System.Buffer.BlockCopy(vMsgCode, 0, vBuffer, 7, vMsgCode.Length);
+                System.Buffer.BlockCopy(vDealerCode, 0, vBuffer, 24, vDealerCode.Length);
+                System.Buffer.BlockCopy(vDealerId, 0, vBuffer, 30, vDealerId.Length);
+                System.Buffer.BlockCopy(vGroupCode, 0, vBuffer, 46, vGroupCode.Length);
+                System.Buffer.BlockCopy(vGroupId, 0, vBuffer, 52, vGroupId.Length);
+                System.Buffer.BlockCopy(vRequestType, 0, vBuffer, 68, vRequestType.Length);
+                System.Buffer.BlockCopy(vTranReqID, 0, vBuffer, 72, vTranReqID.Length);
 
                 if (objUser == null)
                     objUser = SessionManager.GetLoggedinUser;

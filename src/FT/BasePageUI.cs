@@ -1,0 +1,7 @@
+namespace FT
+{
+    /// <summary>The site's base page.</summary>
+    public class BasePageUI : System.Web.UI.Page
+    {
+    }
+}

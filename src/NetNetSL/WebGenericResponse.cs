@@ -1,0 +1,7 @@
+namespace NetNetSL
+{
+    public class WebGenericResponse
+    {
+        public bool ResponseStatus { get; set; }
+    }
+}

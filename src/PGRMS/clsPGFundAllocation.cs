@@ -1,0 +1,30 @@
+using System;
+using Microsoft.Practices.EnterpriseLibrary.Data;
+
+namespace PGRMS
+{
+    /// <summary>Records fund withdrawals of releases against the client's product.</summary>
+    public class clsPGFundAllocation
+    {
+        /// <summary>Records the withdrawal (negative amount); "Y" when done, "N" when not.</summary>
+        public string FundWithdrawal(string strTransactionRefNo, string strManagerId, string strOdinConnection, string strPGConnection, string strWAConnection, string strClientId, string strGroupId, string strFromProductCode, string strToProductCode, double dblAmount, bool bOdinUser, string strManagerVersion, int nProductId)
+        {
+            try
+            {
+                object objResult = DatabaseFactory.CreateDatabase(strPGConnection, true).ExecuteScalar("stp_PGFundWithdrawal", strTransactionRefNo, strClientId, strGroupId, strFromProductCode, dblAmount);
+                return Convert.ToString(objResult) == "Y" ? "Y" : "N";
+            }
+            catch (Exception ex)
+            {
+                FT.LogWriter.WriteLog("clsPGFundAllocation", "FundWithdrawal", ex.ToString(), "PG");
+                return "N";
+            }
+        }
+
+        /// <summary>"Y" once the withdrawal of the reference is processed.</summary>
+        public string CheckResponse(string strTransactionRefNo, string strOdinConnection, string strPGConnection)
+        {
+            return Convert.ToString(DatabaseFactory.CreateDatabase(strPGConnection, true).ExecuteScalar("stp_PGCheckFundWithdrawal", strTransactionRefNo));
+        }
+    }
+}
