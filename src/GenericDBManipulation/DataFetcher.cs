@@ -81,9 +81,10 @@ namespace GenericDBManipulation
             }
         }
 
+        // PostgreSQL's text holds no NUL character (SQL Server's does): an unset char flag goes as ''.
         private static string ToPostgreSql(string strQuery)
         {
-            Match m = Regex.Match(strQuery, @"^\s*exec(?:ute)?\s+([\w.]+)\s*(.*?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            Match m = Regex.Match(strQuery.Replace("\0", ""), @"^\s*exec(?:ute)?\s+([\w.]+)\s*(.*?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             return m.Success ? "SELECT * FROM " + m.Groups[1].Value + "(" + m.Groups[2].Value + ")" : strQuery;
         }
     }
