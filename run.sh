@@ -124,7 +124,7 @@ cmd_start() {
     bg services dotnet run --no-build --no-launch-profile --project stubs/Services -c Release
   wait_http http://127.0.0.1:5080/ 60
 
-  HOME="$VAR/home" MONO_SHARED_DIR="$VAR/home" PG_CONN="$PG_CONN" RMS_QUEUE_PATH="$VAR/rmsqueue" \
+  HOME="$VAR/home" MONO_SHARED_DIR="$VAR/home" \
     bg fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/src/" /socket=tcp:127.0.0.1:9000 \
       /logfile="$VAR/log/fastcgi-mono.log" /loglevels=Standard
   nginx_conf

@@ -211,5 +211,15 @@ $$ SELECT nPeriodicity, nMarketSegmentId FROM tblODINFundsView WHERE sUserId = p
 CREATE FUNCTION stp_GetAdvancedFundsView(p_user text, p_group text, p_periodicity bigint) RETURNS TABLE (nPeriodicity int, sDescription text, nAmount numeric) LANGUAGE sql AS
 $$ SELECT nPeriodicity, sDescription, nAmount FROM tblODINAdvancedFundsView WHERE sUserId = p_user AND sGroupId = p_group AND nPeriodicity = p_periodicity $$;
 
+-- ODIN's side of a release's withdrawal (negative rupees): lowers the client's funds view (product code 1) and the
+-- stock-watch amount that becomes the product's trading balance (1: For Allocation/Withdrawal, 7: For Trading IPO, 8: MF).
+CREATE FUNCTION stp_RMSFundWithdrawal(p_ref text, p_user text, p_group text, p_product_code text, p_amount numeric) RETURNS text LANGUAGE sql AS
+$$ UPDATE tblODINFundsView SET nAmount = nAmount + p_amount WHERE sUserId = p_user AND sGroupId = p_group AND p_product_code = '1';
+   UPDATE tblODINStockWatch SET nTrading = nTrading + CASE WHEN p_product_code = '1' AND sDescription IN ('For Allocation/Withdrawal', 'For Transfer to MF/IPO/Withdrawal') THEN p_amount ELSE 0 END,
+       nIPO = nIPO + CASE WHEN p_product_code = '7' AND sDescription = 'For Trading' THEN p_amount ELSE 0 END,
+       nMF = nMF + CASE WHEN p_product_code = '8' AND sDescription = 'For Trading' THEN p_amount ELSE 0 END
+    WHERE sUserId = p_user AND sGroupId = p_group;
+   SELECT 'Y' $$;
+
 CREATE FUNCTION stp_RMSBasedStockWatchAndFundsView(p_user text, p_group text) RETURNS TABLE (sUserId text, sDescription text, nTrading numeric, nIPO numeric, nMF numeric) LANGUAGE sql AS
 $$ SELECT sUserId, sDescription, nTrading, nIPO, nMF FROM tblODINStockWatch WHERE sUserId = p_user AND sGroupId = p_group $$;

@@ -16,7 +16,8 @@ public class AggregatorTests
     [InlineData("ATOMPGDC", "BlockThirdParty=0", "mdd", "DC")]
     public async Task Atom_AsksTokenAndHandsItOn(string bank, string pairs, string field, string value)
     {
-        var (_, fields) = Gateway.HandOff(await Gateway.Send(Request(bank, pairs)));
+        string html = await Gateway.Send(Request(bank, pairs));
+        var (action, fields) = Gateway.HandOff(html);
         string reference = fields["TransactionRefNo"];
         var token = JsonSerializer.Deserialize<Dictionary<string, string>>(await new HttpClient().GetStringAsync("http://127.0.0.1:5080/atom/last"))!;
         Assert.Equal(("ATOMLOGIN", "atompass", "NSE", "1500", reference, "VTEwMDE=", value),
@@ -25,6 +26,10 @@ public class AggregatorTests
         Assert.False(fields.ContainsKey("MemberPassword"));
         Assert.True(fields.ContainsKey("Signature"));
         Assert.Equal(bank, Column("sBankId", reference));
+
+        Assert.Contains($"<p>Reference number: {reference}</p>", await Gateway.Submit(html));
+        var forged = await new HttpClient().PostAsync(action, new FormUrlEncodedContent(fields.With("Token", "0" + fields["Token"])));
+        Assert.Equal(System.Net.HttpStatusCode.Forbidden, forged.StatusCode);
     }
 
     [Theory]

@@ -71,6 +71,10 @@ public static class Gateway
         return cmd.ExecuteScalar();
     }
 
+    /// <summary>Sets the client's funds in ODIN: the funds view's amount (periodicity 1) and the amount for allocation/withdrawal.</summary>
+    public static void Funds(string user, decimal amount) => Scalar("update tblODINFundsView set nAmount = @p1 where sUserId = @p0 and nPeriodicity = 1; "
+        + "update tblODINStockWatch set nTrading = @p1 where sUserId = @p0 and sDescription = 'For Allocation/Withdrawal'", user, amount);
+
     public static long BankRequests() => (long)Scalar("select count(*) from tblBankRequest");
 
     public static string Md5(string text) => Convert.ToHexString(MD5.HashData(Encoding.ASCII.GetBytes(text)));

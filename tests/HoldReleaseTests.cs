@@ -36,6 +36,7 @@ public class HoldReleaseTests
     public async Task Release_PassesTheFundsChecksThenIsSent(string bank, string user)
     {
         string account = user == "U1001" ? "30200033334444" : "70100099990000";
+        Gateway.Funds(user, 3000);
         string hold = await Gateway.Send(Lien(bank, "HOLD", 1000, user, account));
         double lien = LienShown(await Gateway.Submit(hold));
 
@@ -47,9 +48,20 @@ public class HoldReleaseTests
         Assert.Equal(lien - 400, LienShown(await Gateway.Submit(release)));
 
         long before = Gateway.BankRequests();
-        Assert.Contains("alert('PG39:", await Gateway.Send(Lien(bank, "RELEASE", 5000, user, account)));
+        // the release took its 400 off the client's funds: 2601 is over what is left of 3000
+        Assert.Contains("alert('PG39:", await Gateway.Send(Lien(bank, "RELEASE", 2601, user, account)));
         Assert.Contains("alert('PG40:", await Gateway.Send(Lien(bank, "RELEASE", 1999, user, account)));
         Assert.Equal(before, Gateway.BankRequests());
+    }
+
+    [Fact]
+    public async Task IpoRelease_TakesItsAmountOffTheIpoFunds()
+    {
+        Dictionary<string, string> Ipo(string action, double amount) => Lien("OBCHOLD", action, amount, "U1001", "50100011112222").With("ProductId", "7");
+        Gateway.Scalar("update tblODINStockWatch set nIPO = 1000 where sUserId = 'U1001' and sDescription = 'For Trading'");
+        Gateway.HandOff(await Gateway.Send(Ipo("HOLD", 1000)));
+        Gateway.HandOff(await Gateway.Send(Ipo("RELEASE", 600)));
+        Assert.Contains("alert('PG39:", await Gateway.Send(Ipo("RELEASE", 600)));
     }
 
     [Fact]

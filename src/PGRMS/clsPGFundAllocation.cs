@@ -6,12 +6,16 @@ namespace PGRMS
     /// <summary>Records fund withdrawals of releases against the client's product.</summary>
     public class clsPGFundAllocation
     {
-        /// <summary>Records the withdrawal (negative amount); "Y" when done, "N" when not.</summary>
+        /// <summary>Records the withdrawal (negative amount) in the gateway, and for an ODIN user in ODIN; "Y" when done, "N" when not.</summary>
         public string FundWithdrawal(string strTransactionRefNo, string strManagerId, string strOdinConnection, string strPGConnection, string strWAConnection, string strClientId, string strGroupId, string strFromProductCode, string strToProductCode, double dblAmount, bool bOdinUser, string strManagerVersion, int nProductId)
         {
             try
             {
                 object objResult = DatabaseFactory.CreateDatabase(strPGConnection, true).ExecuteScalar("stp_PGFundWithdrawal", strTransactionRefNo, strClientId, strGroupId, strFromProductCode, dblAmount);
+                if (Convert.ToString(objResult) == "Y" && bOdinUser)
+                {
+                    objResult = DatabaseFactory.CreateDatabase(strOdinConnection, true).ExecuteScalar("stp_RMSFundWithdrawal", strTransactionRefNo, strClientId, strGroupId, strFromProductCode, dblAmount);
+                }
                 return Convert.ToString(objResult) == "Y" ? "Y" : "N";
             }
             catch (Exception ex)

@@ -1,4 +1,4 @@
-// Stand-in for the outside servers the payment gateway talks to (banks' payment pages, ATOM token service, PNB reconciliation, bank-code service, BOB/AXIS lien APIs, RMS). Not the real services.
+// Stand-in for the outside servers the payment gateway talks to (banks' payment pages, ATOM token service and payment page, PNB reconciliation, bank-code service, BOB/AXIS lien APIs, RMS). Not the real services.
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net;
@@ -19,6 +19,7 @@ var app = builder.Build();
 var pageLiens = new LienBook();    // bank payment pages, keyed (BankID, FromAccountNo), in rupees
 var lienApiLiens = new LienBook(); // BOB / AXIS lien APIs, keyed (bank, AccountNo), in paise
 var lastAtomRequest = new Dictionary<string, string>();
+var atomTokens = new Dictionary<string, (string TempTxnId, string Token)>(); // issued, by txnid
 var atomLock = new object();
 var plainJson = new JsonSerializerOptions { PropertyNamingPolicy = null };
 var bankCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -32,9 +33,10 @@ var bankCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
 };
 
 // 1. Banks' payment page.
-app.MapPost("/bank/pay", async (HttpRequest request) =>
+app.MapPost("/bank/pay", async (HttpRequest request) => BankPage(request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty));
+
+IResult BankPage(IFormCollection form)
 {
-    var form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
     string Field(string name) => form[name].ToString();
     string bankId = Field("BankID"), account = Field("FromAccountNo"), amountText = Field("Amount");
     string description = Field("Description").Trim().ToUpperInvariant();
@@ -63,23 +65,32 @@ app.MapPost("/bank/pay", async (HttpRequest request) =>
         html.Append($"<tr><td>{Enc(name)}</td><td>{Enc(value.ToString())}</td></tr>\n");
     html.Append("</table>\n</body></html>\n");
     return Results.Content(html.ToString(), "text/html; charset=utf-8");
-});
+}
 
 // 2. ATOM token service.
 app.MapMethods("/atom/token", new[] { "GET", "POST" }, async (HttpRequest request) =>
 {
     var fields = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     foreach (var (name, value) in request.Query) fields[name] = value.ToString();
-    if (request.HasFormContentType)
-        foreach (var (name, value) in await request.ReadFormAsync()) fields[name] = value.ToString();
+    var form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+    foreach (var (name, value) in form) fields[name] = value.ToString();
+    string Field(string name) => fields.TryGetValue(name, out var v) ? v : "";
+
+    // The browser's second stage: the hand-off carries the token issued for its reference number.
+    if (Field("TransactionRefNo") != "")
+    {
+        bool issued;
+        lock (atomLock) issued = atomTokens.TryGetValue(Field("TransactionRefNo"), out var t) && t == (Field("TempTransactionId"), Field("Token"));
+        return issued ? BankPage(form) : Results.Text("Payment refused: no such token was issued for this reference number", statusCode: 403);
+    }
     lock (atomLock) lastAtomRequest = fields;
 
-    string Field(string name) => fields.TryGetValue(name, out var v) ? v : "";
     bool valid = Field("login") != "" && Field("pass") != "" && Field("txnid") != ""
                  && TryParseAmount(Field("amt"), out var amt) && amt > 0;
     string statusCode = valid ? "OTS0000" : "OTS0401";
     string tempTxnId = valid ? RandomDigits(12) : "";
     string token = valid ? Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant() : "";
+    if (valid) lock (atomLock) atomTokens[Field("txnid")] = (tempTxnId, token);
 
     string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><MMP><MERCHANT><RESPONSE>"
         + $"<param name=\"statuscode\">{statusCode}</param>"
