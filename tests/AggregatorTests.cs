@@ -25,6 +25,8 @@ public class AggregatorTests
         Assert.Equal(fields["Token"], Gateway.Scalar("select sToken from tblPGATOMResponse where sTransactionRefNo = @p0 and sStatusCode = 'OTS0000'", reference));
         Assert.False(fields.ContainsKey("MemberPassword"));
         Assert.True(fields.ContainsKey("Signature"));
+        string logged = Gateway.Log("Request").Split('\n').Last(l => l.Contains("TransactionRefNo=" + reference + "|"));
+        Assert.Contains("|ATOMRequestHASHKey=****|ATOMResponseHASHKey=****|", logged);
         Assert.Equal(bank, Column("sBankId", reference));
 
         Assert.Contains($"<p>Reference number: {reference}</p>", await Gateway.Submit(html));
@@ -68,7 +70,7 @@ public class AggregatorTests
     [Theory]
     [InlineData("RAZORPAY", "50100011112222", "", "HDFC", "HDFC0000001")]
     [InlineData("UPIRAZORPAY", "30200033334444", "UPIID=asha@upi", "SBIN", "SBIN0000002")]
-    [InlineData("UPIRAZORPAY", "50100011112222", "UPIID=asha@upi&UPI_Intent=Y", "HDFC", "HDFC0000001")]
+    [InlineData("UPIRAZORPAY", "50100011112222", "UPIID=asha@upi&UPI_Intent=Y&Amount=299.35", "HDFC", "HDFC0000001")]
     public async Task Razorpay_CreatesOrderAndRecordsIt(string bank, string account, string pairs, string code, string ifsc)
     {
         var request = Request(bank, pairs).With("BankAcctNo", account);
@@ -78,8 +80,7 @@ public class AggregatorTests
         Assert.Equal(fields["UPIOrderID"], Column("sUPIOrderID", reference));
         Assert.Equal((code, ifsc, "rzp_test_key"), (fields["BankCode"], fields["BankIFSC"], fields["MemberLoginId"]));
         Assert.Equal(request.ContainsKey("UPI_Intent") ? "rzp_test_key" : null, fields.GetValueOrDefault("MerchantKey"));
-        string log = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../var/log", "PG_" + DateTime.Now.ToString("yyyyMMdd") + ".log"));
-        Assert.Contains($"Amount- 150000-Currency-INR-TransactionRefNo-{reference} strBankCode={code}", log);
+        Assert.Contains($"Amount- {decimal.Parse(request["Amount"]) * 100:0}-Currency-INR-TransactionRefNo-{reference} strBankCode={code}", Gateway.Log("PG"));
     }
 
     [Theory]
@@ -88,6 +89,14 @@ public class AggregatorTests
     [InlineData("UPIATOM", "UPIID=asha@upi&Product=ODIN", "Error.htm")]
     public async Task MissingMerchantCodeOrMapping_GoesToErrorPage(string bank, string pairs, string page) =>
         Assert.Equal("Location: /PaymentGateway/" + page, await Gateway.Send(Request(bank, pairs)));
+
+    [Fact]
+    public async Task UpiWithoutProduct_GoesToErrorPageAndRecordsNothing()
+    {
+        long before = Gateway.BankRequests();
+        Assert.Equal("Location: /PaymentGateway/Error.htm", await Gateway.Send(Request("UPIHDFC", "UPIID=asha@upi").With("Product", null)));
+        Assert.Equal(before, Gateway.BankRequests());
+    }
 
     [Fact]
     public async Task Razorpay_UnknownBankCreatesNoOrder()

@@ -20,7 +20,7 @@ public static class Gateway
     {
         ["BankID"] = bank, ["AgencyID"] = "AG01", ["BankGroupId"] = "1", ["Amount"] = amount.ToString(System.Globalization.CultureInfo.InvariantCulture),
         ["ProductId"] = "1", ["UserID"] = user, ["UserGroupID"] = "G1", ["Product"] = "NETNET", ["ManagerId"] = "M1", ["ProductName"] = "NSE Cash",
-        ["BankAcctNo"] = account,
+        ["BankAcctNo"] = account, ["Id"] = "SESS-LIVE-" + user.Substring(1),
     };
 
     public static Dictionary<string, string> With(this Dictionary<string, string> fields, params string[] pairs)
@@ -74,6 +74,10 @@ public static class Gateway
     /// <summary>Sets the client's funds in ODIN: the funds view's amount (periodicity 1) and the amount for allocation/withdrawal.</summary>
     public static void Funds(string user, decimal amount) => Scalar("update tblODINFundsView set nAmount = @p1 where sUserId = @p0 and nPeriodicity = 1; "
         + "update tblODINStockWatch set nTrading = @p1 where sUserId = @p0 and sDescription = 'For Allocation/Withdrawal'", user, amount);
+
+    /// <summary>Today's log of a module (PG, Request) in var/log.</summary>
+    public static string Log(string module) =>
+        File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../var/log", module + "_" + DateTime.Now.ToString("yyyyMMdd") + ".log"));
 
     public static long BankRequests() => (long)Scalar("select count(*) from tblBankRequest");
 

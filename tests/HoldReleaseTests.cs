@@ -67,6 +67,8 @@ public class HoldReleaseTests
     [Fact]
     public async Task RefusedWithdrawal_IndianJournalAndCbiPendingHold()
     {
+        Assert.Contains("alert('Invalid Amount')", await Gateway.Send(Lien("OBCHOLD", "RELEASE", -500, "U1001", "50100011112222")));
+
         await Gateway.Send(Lien("UBIHOLD", "HOLD", 1000, "U3003", "80100012340000"));
         Assert.Contains("alert('PG41:", await Gateway.Send(Lien("UBIHOLD", "RELEASE", 400, "U3003", "80100012340000")));
 
@@ -76,5 +78,23 @@ public class HoldReleaseTests
 
         Gateway.HandOff(await Gateway.Send(Lien("CBIHOLD", "HOLD", 1000, "U1001", "50100011112222")));
         Assert.Contains("alert('PG05:", await Gateway.Send(Lien("CBIHOLD", "HOLD", 1000, "U1001", "50100011112222")));
+    }
+
+    [Fact]
+    public async Task WithdrawalFailingInOdin_LeavesNoneInTheGateway()
+    {
+        Gateway.Funds("U1001", 3000);
+        Gateway.HandOff(await Gateway.Send(Lien("OBCHOLD", "HOLD", 1000, "U1001", "50100011112222")));
+        long before = (long)Gateway.Scalar("select count(*) from tblFundWithdrawal");
+        Gateway.Scalar("alter function stp_RMSFundWithdrawal rename to stp_RMSFundWithdrawal_off");
+        try
+        {
+            Assert.Contains("alert('PG41:", await Gateway.Send(Lien("OBCHOLD", "RELEASE", 400, "U1001", "50100011112222")));
+        }
+        finally
+        {
+            Gateway.Scalar("alter function stp_RMSFundWithdrawal_off rename to stp_RMSFundWithdrawal");
+        }
+        Assert.Equal(before, Gateway.Scalar("select count(*) from tblFundWithdrawal"));
     }
 }

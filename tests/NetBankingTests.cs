@@ -15,8 +15,7 @@ public class NetBankingTests
         Assert.Equal((decimal)amount, Gateway.Scalar("select nAmount from tblFundsAllocation where sTransactionRefNo = @p0", reference));
         Assert.Equal(account + "|" + bank + "|1|10.5|" + amount,
             Gateway.Scalar("select sFromAccountNo || '|' || sBankId || '|' || sProductId || '|' || sManagerVersion || '|' || nAmount from tblBankRequest where sTransactionRefNo = @p0", reference));
-        string log = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../var/log", "Request_" + DateTime.Now.ToString("yyyyMMdd") + ".log"));
-        Assert.Contains("TransactionRefNo=" + reference, log);
+        Assert.Contains("TransactionRefNo=" + reference, Gateway.Log("Request"));
 
         string bankPage = await Gateway.Submit(html);
         Assert.Contains("Bank: " + bank, bankPage);

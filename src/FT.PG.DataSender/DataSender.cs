@@ -14,8 +14,6 @@ namespace FT.PG.DataSender
     /// <summary>Hands the user's browser on to the bank: a form that posts the request to the bank's address and submits itself.</summary>
     public class DataSender
     {
-        private static readonly string[] arrSecretFields = { "MemberPassword", "ATOMRequestHASHKey", "ATOMResponseHASHKey", "ChecksumKey" };
-
         public void SendDataToBank(string strInterfaceType, string strBankId, int nBankGroupId, BankRequest bankrequest, Page page, string strInterface, string strUPIIntent, string strMemberLoginId)
         {
             string strBankURL = bankrequest.BankURL;
@@ -25,7 +23,7 @@ namespace FT.PG.DataSender
                 strBankURL = Convert.ToString(oDB.ExecuteDataSet("stp_GetActiveBankDetails", strBankId).Tables[0].Rows[0]["sBankURL"]);
             }
 
-            List<KeyValuePair<string, string>> lstFields = bankrequest.Fields().Where(f => !arrSecretFields.Contains(f.Key)).ToList();
+            List<KeyValuePair<string, string>> lstFields = bankrequest.Fields().Where(f => !BankRequest.arrSecretFields.Contains(f.Key)).ToList();
             lstFields.Add(new KeyValuePair<string, string>("InterfaceType", strInterfaceType));
             if (strUPIIntent == "Y")
             {

@@ -5,7 +5,7 @@ using FT.PG.SendRequest;
 
 namespace FT.PG.PaymentGatewayLog
 {
-    /// <summary>Appends each request's fields, password masked, to a daily request log in its folder.</summary>
+    /// <summary>Appends each request's fields, password and keys masked, to a daily request log in its folder.</summary>
     public class RequestResponseLog
     {
         private static readonly object objLock = new object();
@@ -19,7 +19,7 @@ namespace FT.PG.PaymentGatewayLog
         public void WriteRequest(BankRequest bankrequest, string strInterfaceType)
         {
             string strLine = DateTime.Now.ToString("HH:mm:ss.fff") + " " + strInterfaceType + " "
-                + string.Join("|", bankrequest.Fields().Select(f => f.Key + "=" + (f.Key == "MemberPassword" ? "****" : f.Value)));
+                + string.Join("|", bankrequest.Fields().Select(f => f.Key + "=" + (BankRequest.arrSecretFields.Contains(f.Key) ? "****" : f.Value)));
             Directory.CreateDirectory(strFolder);
             lock (objLock)
             {

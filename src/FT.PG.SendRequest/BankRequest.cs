@@ -11,6 +11,9 @@ namespace FT.PG.SendRequest
     /// <summary>A payment request to a bank, as the page fills it.</summary>
     public class BankRequest
     {
+        /// <summary>The fields whose values are never posted to a bank nor written to a log.</summary>
+        internal static readonly string[] arrSecretFields = { "MemberPassword", "ATOMRequestHASHKey", "ATOMResponseHASHKey", "ChecksumKey" };
+
         public string BankID { get; set; }
         public string BankGroupId { get; set; }
         public string AgencyId { get; set; }

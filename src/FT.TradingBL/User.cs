@@ -37,7 +37,7 @@ namespace FT.TradingBL
             GroupId = strGroupId;
             MktSegmentsAllowed = new Dictionary<string, string>();
             UserAccDtls = new Dictionary<string, string>();
-            UserInfo = new UserInfo { OMConString = ConfigurationManager.ConnectionStrings["ODIN"].ConnectionString, RMSMsmqpath = ConfigManager.ResolvePath(ConfigManager.RMS_MSMQ_PATH) };
+            UserInfo = new UserInfo { OMConString = ConfigurationManager.ConnectionStrings["ODIN"].ConnectionString, RMSMsmqpath = ConfigManager.RMS_MSMQ_PATH };
 
             Database oDB = DatabaseFactory.CreateDatabase(GenericConfigManager.WEBADMIN_CONN_STRING, true);
             DataTable dtUser = oDB.ExecuteDataSet("stp_WAGetUserDetails", strUserId, strGroupId).Tables[0];

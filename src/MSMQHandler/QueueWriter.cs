@@ -3,7 +3,7 @@ using System.IO;
 
 namespace MSMQHandler
 {
-    /// <summary>Message Queuing is a Windows service: here the queue is a folder, one file a message.</summary>
+    /// <summary>Message Queuing is a Windows service: here the queue is a folder (the queue path, from the site's root), one file a message.</summary>
     public class QueueWriter
     {
         public enum MessageFormat
@@ -15,7 +15,7 @@ namespace MSMQHandler
 
         public QueueWriter(string strQueuePath, MessageFormat format, string strLabel, int nPriority, int nTimeToLive)
         {
-            this.strQueuePath = strQueuePath;
+            this.strQueuePath = FT.ConfigManager.ResolvePath(strQueuePath);
         }
 
         public void WriteQueue(byte[] arrMessage)

@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace PGRMS
@@ -6,17 +7,29 @@ namespace PGRMS
     /// <summary>Records fund withdrawals of releases against the client's product.</summary>
     public class clsPGFundAllocation
     {
-        /// <summary>Records the withdrawal (negative amount) in the gateway, and for an ODIN user in ODIN; "Y" when done, "N" when not.</summary>
+        /// <summary>Records the withdrawal (negative amount) in the gateway, and for an ODIN user in ODIN; "Y" when done, "N" when not.
+        /// The gateway's withdrawal is committed only once ODIN's is done.</summary>
         public string FundWithdrawal(string strTransactionRefNo, string strManagerId, string strOdinConnection, string strPGConnection, string strWAConnection, string strClientId, string strGroupId, string strFromProductCode, string strToProductCode, double dblAmount, bool bOdinUser, string strManagerVersion, int nProductId)
         {
             try
             {
-                object objResult = DatabaseFactory.CreateDatabase(strPGConnection, true).ExecuteScalar("stp_PGFundWithdrawal", strTransactionRefNo, strClientId, strGroupId, strFromProductCode, dblAmount);
-                if (Convert.ToString(objResult) == "Y" && bOdinUser)
+                Database oPGDB = DatabaseFactory.CreateDatabase(strPGConnection, true);
+                using (DbConnection conn = oPGDB.CreateConnection())
                 {
-                    objResult = DatabaseFactory.CreateDatabase(strOdinConnection, true).ExecuteScalar("stp_RMSFundWithdrawal", strTransactionRefNo, strClientId, strGroupId, strFromProductCode, dblAmount);
+                    conn.Open();
+                    using (DbTransaction tran = conn.BeginTransaction())
+                    {
+                        object objResult = oPGDB.ExecuteScalar(tran, "stp_PGFundWithdrawal", strTransactionRefNo, strClientId, strGroupId, strFromProductCode, dblAmount);
+                        if (Convert.ToString(objResult) == "Y" && bOdinUser)
+                        {
+                            objResult = DatabaseFactory.CreateDatabase(strOdinConnection, true).ExecuteScalar("stp_RMSFundWithdrawal", strTransactionRefNo, strClientId, strGroupId, strFromProductCode, dblAmount);
+                        }
+                        if (Convert.ToString(objResult) != "Y")
+                            return "N";
+                        tran.Commit();
+                        return "Y";
+                    }
                 }
-                return Convert.ToString(objResult) == "Y" ? "Y" : "N";
             }
             catch (Exception ex)
             {

@@ -199,6 +199,13 @@ namespace FT.PaymentGateway
                         Response.End();
                     }
 
+                    if (!(dblAmount > 0))
+                    {
+                        Response.Write("<script language=javascript>alert('Invalid Amount'); </script>");
+                        Response.Write("<script language=javascript>window.close();</script>");
+                        Response.End();
+                    }
+
                     if (!string.IsNullOrEmpty(strProduct) && strProduct.Trim() == "WAVE" && Request.QueryString != null && Request.QueryString.Count > 0)
                     {
                         LogWriter.WriteLog("ProcessSendData.aspx", "Page_Load - Request.QueryString", Convert.ToString(Request.QueryString), "PG");
@@ -226,6 +233,7 @@ namespace FT.PaymentGateway
                     bankrequest.BankGroupId = strBankGroupId;
 
                     objUser = SessionManager.GetLoggedinUser;
+                    bool bUserFromRequest = objUser == null;
 
                     if (objUser == null)
                     {
@@ -241,11 +249,13 @@ namespace FT.PaymentGateway
 
                     #region NetNet - Session Check
 
-                    if (!string.IsNullOrWhiteSpace(strSessionId))
+                    // a user taken from the request's values, not from this session, must come with a live session id
+                    if (bUserFromRequest || !string.IsNullOrWhiteSpace(strSessionId))
                     {
                         WebGenericResponse objResponse = WEBBL.DataFetcher.CheckSession(strSessionId, objUser.UserInfo.TemplateId, false, Constants.RequestProduct.PaymentGateway, "");
                         if (!objResponse.ResponseStatus)
                         {
+                            SessionManager.RemoveSession("NetNetUser");
                             Response.Write("<script language=javascript>alert('Invalid Session'); </script>");
                             Response.Write("<script language=javascript>window.close();</script>");
                             Response.End();
@@ -310,6 +320,7 @@ namespace FT.PaymentGateway
                     if (strBankId.ToUpper().Trim() == "HDFCS2S")
                     {
                         iTransactionId = (strHoldRelease == "HOLD") ? 1 : 2;
+                        bankrequest.TransactionId = iTransactionId;
                         strInterfaceType = "S2S";
 
                         string strLastDigit = strBankAcctNo.Substring(strBankAcctNo.Length - 1);
@@ -426,7 +437,7 @@ namespace FT.PaymentGateway
                                         }
 
                                         DataView view = dtGetMappedMarketSegmentForPGAg.DefaultView;
-                                        view.RowFilter = "nMarketSegmentId in (" + strMktSegment + ")";
+                                        view.RowFilter = "nMarketSegmentId in (" + strMktSegment.TrimEnd(',') + ")";
                                         dtGetMappedMarketSegmentForPGAg = view.ToTable();
 
                                         bankrequest.AggregatorProductId = Convert.ToString(dtGetMappedMarketSegmentForPGAg.Rows[0]["sProductId"]);
@@ -896,6 +907,8 @@ namespace FT.PaymentGateway
 
                                         strResult = strResult + System.Text.Encoding.ASCII.GetString(content);
                                     }
+                                    br.Close();
+                                    resp.Close();
 
 
                                     if (strResult != "")
@@ -944,8 +957,6 @@ namespace FT.PaymentGateway
                                         ErrorLog(df, "ProcessSendData.aspx", "Page_Load", stErrMsg, "Error.htm");
                                         return;
                                     }
-                                    br.Close();
-                                    resp.Close();
                                 }
                                 else
                                 {
@@ -1107,9 +1118,12 @@ namespace FT.PaymentGateway
                             bankrequest.MappedBankId = strMappedBankId;
                         }
 
+                        catch (System.Threading.ThreadAbortException) { }
                         catch (Exception ex)
                         {                            
                             LogWriter.WriteLog("ProcessSendData.aspx", "Page_Load", ex.ToString(), "PG");
+                            Response.Redirect("Error.htm", false);
+                            return;
                         }
                     }
 
@@ -1139,11 +1153,14 @@ namespace FT.PaymentGateway
                         strPeriodicityDetails = strPeriodicityDetails + "" + Convert.ToString(dsMappedPeriodicity.Tables[0].Rows[intCount]["nPGPeriodicityId"]) + ", '1', '" + EscapeSql(strManagerVersion) + "'";
 
                         df.ExecuteQuery(strPeriodicityDetails, ref nRecordCount, ref stErrMsg);
+                        if (nRecordCount != 0)
+                            break;
                     }
                     if (nRecordCount != 0)
                     {
                         stErrMsg += " Mapping Exchange With periodicity";
                         ErrorLog(df, "ProcessSendData.aspx", "Page_Load", stErrMsg, "Error.aspx");
+                        return;
                     }
                     Object objUserGroupID = strUserGroupID;
                     String strsql = "Exec stp_InsertFundsAllocation '" + EscapeSql(strClientId) + "', " + Int32.Parse(strProductId) + ", " + bankrequest.Amount + ", " + bankrequest.ServiceCharge + ", '" + EscapeSql(bankrequest.TransactionRefNo) + "', '" + EscapeSql(Convert.ToString(objUserGroupID).Trim()) + "'";
@@ -1426,7 +1443,7 @@ namespace FT.PaymentGateway
                             // Amount is in currency subunits. Hence, 29935 refers to 29935 paise or INR 299.35. 
                             
                             Dictionary<string, object> options = new Dictionary<string, object>();
-                            double dblBankAmount = (bankrequest.Amount) * 100;
+                            double dblBankAmount = Math.Round((bankrequest.Amount) * 100);
                             options.Add("amount", dblBankAmount); 
                             options.Add("currency", bankrequest.Currency);
                             options.Add("receipt", bankrequest.TransactionRefNo);
@@ -1579,8 +1596,8 @@ namespace FT.PaymentGateway
                         {
                             String strSyncHLGetDPID = "Exec stp_GetODINDPGatewayDetails '','" + EscapeSql(strClientId) + "','" + EscapeSql(strUserGroupID) + "'";
                             DataSet dsSyncHLDPIDdetails = dfOdin.ExecuteDataSet(strSyncHLGetDPID, ref nRecordCount, ref stErrMsg);
-                            bankrequest.DPId = Convert.ToString(dsSyncHLDPIDdetails.Tables[0].Rows[0]["nBeneficiaryAccountNumber"]);
                             dfOdin.CloseConnection();
+                            bankrequest.DPId = Convert.ToString(dsSyncHLDPIDdetails.Tables[0].Rows[0]["nBeneficiaryAccountNumber"]);
                         }
                         catch(Exception)
                         {
@@ -1697,7 +1714,11 @@ namespace FT.PaymentGateway
                 FT.LogWriter.WriteLog("ProcessSendData.aspx", "001-00-612063 Page_Load End ", "", "PG");
             }
 
-            catch (Exception) { }
+            catch (System.Threading.ThreadAbortException) { }
+            catch (Exception ex)
+            {
+                ErrorLog(df, "ProcessSendData.aspx", "Page_Load", ex.ToString(), "Error.aspx");
+            }
 
             finally
             {
@@ -2474,7 +2495,7 @@ namespace FT.PaymentGateway
             DataSet dsGetPGUPIProductMapping = new DataSet();
             try
             {
-                if (Session["dsPGGetUPIApplicationMapping"] == null)
+                if (Session["dsPGGetUPIApplicationMapping" + strProduct] == null)
                 {
                     int nRecordCount = 0;
                     string stErrMsg = string.Empty;
@@ -2485,13 +2506,13 @@ namespace FT.PaymentGateway
 
                     dsGetPGUPIProductMapping = df.ExecuteDataSet(strGetProductMap, ref nRecordCount, ref stErrMsg);
 
-                    Session["dsPGGetUPIApplicationMapping"] = dsGetPGUPIProductMapping;
+                    Session["dsPGGetUPIApplicationMapping" + strProduct] = dsGetPGUPIProductMapping;
 
                     df.CloseConnection();
                 }
                 else
                 {
-                    dsGetPGUPIProductMapping = (DataSet)Session["dsPGGetUPIApplicationMapping"];
+                    dsGetPGUPIProductMapping = (DataSet)Session["dsPGGetUPIApplicationMapping" + strProduct];
                 }
                 return dsGetPGUPIProductMapping;
             }
@@ -2541,7 +2562,7 @@ namespace FT.PaymentGateway
             }
             else
             {
-                uri = new Uri(System.Configuration.ConfigurationManager.AppSettings["GetBankURI"] + "?BankName=" + strBankName);
+                uri = new Uri(System.Configuration.ConfigurationManager.AppSettings["GetBankURI"] + "?BankName=" + HttpUtility.UrlEncode(strBankName));
                 req = (HttpWebRequest)WebRequest.Create(uri);
                 req.Method = "POST";
                 if (wp_GetBankname != null)
@@ -2563,6 +2584,8 @@ namespace FT.PaymentGateway
 
                 strResult = strResult + Encoding.ASCII.GetString(content);
             }            
+            br.Close();
+            resp.Close();
 
             object objJsonResult = JsonConvert.DeserializeObject(strResult);
 
@@ -2660,6 +2683,8 @@ namespace FT.PaymentGateway
 
                     strResult = strResult + Encoding.ASCII.GetString(content);
                 }
+                br.Close();
+                resp.Close();
 
 
 

@@ -2,6 +2,7 @@
 // discovery is SQL Server's): calls the PostgreSQL function of the procedure's name with the values given.
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using Npgsql;
@@ -36,6 +37,20 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             using (NpgsqlCommand cmd = CreateCommand(conn, strProcedureName, arrValues))
             {
                 conn.Open();
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        public DbConnection CreateConnection()
+        {
+            return new NpgsqlConnection(strConnectionString);
+        }
+
+        public object ExecuteScalar(DbTransaction transaction, string strProcedureName, params object[] arrValues)
+        {
+            using (NpgsqlCommand cmd = CreateCommand((NpgsqlConnection)transaction.Connection, strProcedureName, arrValues))
+            {
+                cmd.Transaction = (NpgsqlTransaction)transaction;
                 return cmd.ExecuteScalar();
             }
         }

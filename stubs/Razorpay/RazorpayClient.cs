@@ -1,4 +1,4 @@
-// Stand-in for the Razorpay client library: no network; checks the key, secret, amount and currency and
+// Stand-in for the Razorpay client library: no network; checks the key, secret, amount (whole paise) and currency and
 // answers a new order carrying the options, as the payment service would.
 using System;
 using System.Collections.Generic;
@@ -32,6 +32,8 @@ namespace Razorpay.Api
             double dblAmount;
             if (!options.ContainsKey("amount") || !double.TryParse(Convert.ToString(options["amount"]), out dblAmount) || dblAmount < 100)
                 throw new Exception("The amount must be atleast INR 1.00");
+            if (Convert.ToDouble(options["amount"]) % 1 != 0)
+                throw new Exception("The amount must be an integer");
             if (!options.ContainsKey("currency") || Convert.ToString(options["currency"]) != "INR")
                 throw new Exception("The currency is invalid");
 
