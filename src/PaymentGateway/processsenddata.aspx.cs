@@ -220,7 +220,7 @@ namespace FT.PaymentGateway
                     bankrequest.BlockThirdParty = strBlockThirdParty;
                     bankrequest.Description = "-";
                     bankrequest.ExpiryDate = string.Empty;
-                    bankrequest.TransactionId = (int)Convert.ToInt16(iTransactionId);
+                    bankrequest.TransactionId = iTransactionId;
                     bankrequest.BlockExpiryDate = System.DateTime.Now.AddDays(1).ToString("dd'/'MM'/'yyyy");
                     if (strBankId.ToUpper().Trim() == "ATOMPG" || strBankId.ToUpper().Trim() == "ATOMPGDC")
                     {
@@ -860,7 +860,7 @@ namespace FT.PaymentGateway
 
                                         FT.LogWriter.WriteLog("ProcessSendData.aspx", "Page_Load", "ATOM URL[POST] - " + strBankURL + "?" + strPost.Replace("&pass=" + bankrequest.MemberPassword, "&pass=****"), "PG");
 
-                                        byte[] postBytes = Encoding.UTF8.GetBytes(strPost.ToString());
+                                        byte[] postBytes = Encoding.UTF8.GetBytes(strPost);
 
                                         req.ContentLength = postBytes.Length;
                                         req.AllowAutoRedirect = true;
@@ -1229,7 +1229,6 @@ namespace FT.PaymentGateway
                         }
 
                         double dblAmoutoCompare = 0;
-                        DataTable dt_FundsView = new DataTable();
 
                         dblAmoutoCompare = GetBalanceAmount(Convert.ToInt32(strProductId));
                         LogWriter.WriteLog("ProcessSendData.aspx", "Page_Load", "AvailableBalance1 -> " + Convert.ToString(dblAmoutoCompare), "PG");
@@ -1304,7 +1303,7 @@ namespace FT.PaymentGateway
 
                         clsPGFundAllocation objFundAllocForWithdrawal = new clsPGFundAllocation();
 
-                        string strResponseFromTaskClass = objFundAllocForWithdrawal.FundWithdrawal(bankrequest.TransactionRefNo, strManagerId, this.strOdinConnection, this.strPGConnection, this.strWAConnection, bankrequest.FromCustomerId, strUserGroupID, strProductCode, strProductCode, -1 * Convert.ToDouble(bankrequest.Amount), objUser.OdinUser, objUser.ManagerVersion, Convert.ToInt32(strProductId));
+                        string strResponseFromTaskClass = objFundAllocForWithdrawal.FundWithdrawal(bankrequest.TransactionRefNo, strManagerId, this.strOdinConnection, this.strPGConnection, this.strWAConnection, bankrequest.FromCustomerId, strUserGroupID, strProductCode, strProductCode, -1 * bankrequest.Amount, objUser.OdinUser, objUser.ManagerVersion, Convert.ToInt32(strProductId));
 
                         if (strProductCode == "1")
                         {
@@ -1451,11 +1450,11 @@ namespace FT.PaymentGateway
 
                             if (bankrequest.BankID == "UPIRAZORPAY")
                             {
-                                options.Add("method", "UPI".ToLower());
+                                options.Add("method", "upi");
                             }
                             else
                             {
-                                options.Add("method", Regex.Replace("Net Banking".ToLower(), @"\s+", ""));
+                                options.Add("method", "netbanking");
                             }
 
 
@@ -1506,7 +1505,7 @@ namespace FT.PaymentGateway
 
                                 Razorpay.Api.Order order = client.Order.Create(options);
                                 
-                                bankrequest.UPIOrderID = Convert.ToString(((Razorpay.Api.Entity)order)["id"]);
+                                bankrequest.UPIOrderID = Convert.ToString(order["id"]);
                                 bankrequest.UserGroupID = strUserGroupID;
 
                                 if (PGConfigManager.PG_RAZORPAY_USERDETAILS_MODE != null && PGConfigManager.PG_RAZORPAY_USERDETAILS_MODE == "OFF")
@@ -1811,8 +1810,8 @@ namespace FT.PaymentGateway
 
                 for (int i = 0; i < arrAlphabets.Length; i++)
                 {
-                    dicAlphabets.Add(Convert.ToString(arrAlphabets[i]), Convert.ToInt32(i + 1));
-                    dicAlphabetsR.Add(Convert.ToInt32(i + 1), Convert.ToString(arrAlphabets[i]));
+                    dicAlphabets.Add(arrAlphabets[i], i + 1);
+                    dicAlphabetsR.Add(i + 1, arrAlphabets[i]);
                 }
 
                 int nAlpha3 = dicAlphabets[strAlphaLgc.Substring(2, 1)];
@@ -1820,7 +1819,7 @@ namespace FT.PaymentGateway
                 if (nAlpha3 != 26)
                 {
                     nAlpha3++;
-                    strNextPGTraceNo = strAlphaLgc.Substring(0, 2) + Convert.ToString(dicAlphabetsR[nAlpha3]) + "000";
+                    strNextPGTraceNo = strAlphaLgc.Substring(0, 2) + dicAlphabetsR[nAlpha3] + "000";
                 }
                 else
                 {
@@ -1829,7 +1828,7 @@ namespace FT.PaymentGateway
                     if (nAlpha2 != 26)
                     {
                         nAlpha2++;
-                        strNextPGTraceNo = strAlphaLgc.Substring(0, 1) + Convert.ToString(dicAlphabetsR[nAlpha2]) + Convert.ToString(dicAlphabetsR[nAlpha3]) + "000";
+                        strNextPGTraceNo = strAlphaLgc.Substring(0, 1) + dicAlphabetsR[nAlpha2] + dicAlphabetsR[nAlpha3] + "000";
                     }
                     else
                     {
@@ -1838,7 +1837,7 @@ namespace FT.PaymentGateway
                         if (nAlpha1 != 26)
                         {
                             nAlpha1++;
-                            strNextPGTraceNo = Convert.ToString(dicAlphabetsR[nAlpha1]) + Convert.ToString(dicAlphabetsR[nAlpha2]) + Convert.ToString(dicAlphabetsR[nAlpha3]) + "000";
+                            strNextPGTraceNo = dicAlphabetsR[nAlpha1] + dicAlphabetsR[nAlpha2] + dicAlphabetsR[nAlpha3] + "000";
                         }
                         else
                         {
@@ -2249,7 +2248,7 @@ namespace FT.PaymentGateway
                             }
                             dblBalanceMF = dblBalanceMF * 100;
 
-                            if (!UpdateTradingBalance(strUserId, strGroupId, dblBalanceMF, Convert.ToInt32("8")))
+                            if (!UpdateTradingBalance(strUserId, strGroupId, dblBalanceMF, 8))
                             {
                                 FT.LogWriter.WriteLog("ProcessSendData.aspx", "CreateFundAllocationTable", "Error updating MutualFund Balance", "PG");
                             }
@@ -2261,7 +2260,7 @@ namespace FT.PaymentGateway
                             }
                             dblBalanceIPO = dblBalanceIPO * 100;
 
-                            if (!UpdateTradingBalance(strUserId, strGroupId, dblBalanceIPO, Convert.ToInt32("7")))
+                            if (!UpdateTradingBalance(strUserId, strGroupId, dblBalanceIPO, 7))
                             {
                                 FT.LogWriter.WriteLog("ProcessSendData.aspx", "CreateFundAllocationTable", "Error updating IPO Balance", "PG");
                             }
@@ -2433,7 +2432,7 @@ namespace FT.PaymentGateway
                 }
 
                 string sync = FT.TradingBL.Reports.GenerateRMSQSReqForMarginReport(strOdinConnection, strClientId, strGroupId, strClientCode, strGroupCode, strQueuePath,
-                   objUser.ManagerVersion, iRequestToFV, 7, (long)intSegmentId, 0);
+                   objUser.ManagerVersion, iRequestToFV, 7, intSegmentId, 0);
                 if (sync == "Y")
                     {
                         System.Threading.Thread.Sleep(1000);
