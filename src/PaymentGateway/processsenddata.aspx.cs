@@ -120,18 +120,18 @@ namespace FT.PaymentGateway
                 {
                     string strMode = Convert.ToString(Request.QueryString["Mode"]); //1-INNETNET, 2-WAVE encryption mode
                     string strEncRequest = Convert.ToString(Request.QueryString["enct"]);
-                    byte[] strBytearr = null;
+                    byte[] arrBytes = null;
                     if (strMode == "1")
                     {
                         //encrypted, encoding it into base 64 
                         try
                         {
-                            strBytearr = System.Convert.FromBase64String(System.Convert.ToString(Request.QueryString["enct"]));
+                            arrBytes = System.Convert.FromBase64String(System.Convert.ToString(Request.QueryString["enct"]));
                         }
                         catch { }
-                        if (strBytearr != null)
+                        if (arrBytes != null)
                         {
-                            strRecievedString = (System.Text.Encoding.ASCII.GetString(strBytearr));
+                            strRecievedString = (System.Text.Encoding.ASCII.GetString(arrBytes));
                         }
                         isRequest = HttpUtility.ParseQueryString(strRecievedString);
                     }
@@ -1195,10 +1195,10 @@ namespace FT.PaymentGateway
                         CreateFundAllocationRequest(strClientId, strUserGroupID);
 
                         DateTime systemDate = System.DateTime.Now;
-                        string ss1 = systemDate.ToString("MM/dd/yyyy");
-                        int ssMonth = Convert.ToInt32(ss1.Substring(0, 2));
-                        int ssDay = Convert.ToInt32(ss1.Substring(3, 2));
-                        int ssYear = Convert.ToInt32(ss1.Substring(6, 4));
+                        string sToday = systemDate.ToString("MM/dd/yyyy");
+                        int ssMonth = Convert.ToInt32(sToday.Substring(0, 2));
+                        int ssDay = Convert.ToInt32(sToday.Substring(3, 2));
+                        int ssYear = Convert.ToInt32(sToday.Substring(6, 4));
                         long nToday = (ssYear * 100 + ssMonth) * 100 + ssDay;
 
                         string strPGGetTodaysReleaseAmount = string.Empty;
@@ -1219,8 +1219,8 @@ namespace FT.PaymentGateway
                             strPGGetTodaysReleaseAmount = strPGGetTodaysReleaseAmount + ", '" + EscapeSql(bankrequest.FromAccountNo) + "'";
                         }
 
-                        object strAmount = df.ExecuteScalar(strPGGetTodaysReleaseAmount, ref nRecordCount, ref stErrMsg);
-                        LogWriter.WriteLog("ProcessSendData.aspx", "Page_Load", "PGGetTodaysReleaseAmount -> " + Convert.ToString(strAmount), "PG");
+                        object objTodaysReleaseAmount = df.ExecuteScalar(strPGGetTodaysReleaseAmount, ref nRecordCount, ref stErrMsg);
+                        LogWriter.WriteLog("ProcessSendData.aspx", "Page_Load", "PGGetTodaysReleaseAmount -> " + Convert.ToString(objTodaysReleaseAmount), "PG");
                         df.CloseConnection();
                         if (nRecordCount != 0)
                         {
@@ -1261,7 +1261,7 @@ namespace FT.PaymentGateway
                             return;
                         }
 
-                        if (bankrequest.Amount > Convert.ToDouble(strAmount))
+                        if (bankrequest.Amount > Convert.ToDouble(objTodaysReleaseAmount))
                         {
                             strPopupMsg = "Amount marked for Release is greater than the amount transferred today, Please contact Administrator";
                             if (!string.IsNullOrEmpty(MsgManager.GetMsgCodeValue("PG40")))
@@ -2000,34 +2000,34 @@ namespace FT.PaymentGateway
 
                             if (sResult == "Y")
                             {
-                                int sCounter = Convert.ToInt32(PGConfigManager.PG_FVLOOPS_COUNTER);
-                                string iFlag = "N";
+                                int nCounter = Convert.ToInt32(PGConfigManager.PG_FVLOOPS_COUNTER);
+                                string sFlag = "N";
 
                                 try
                                 {
-                                    for (nLoopCounter = 0; nLoopCounter < sCounter; nLoopCounter++)
+                                    for (nLoopCounter = 0; nLoopCounter < nCounter; nLoopCounter++)
                                     {
-                                        iFlag = CheckTransactionReqID(sTranReqID);
+                                        sFlag = CheckTransactionReqID(sTranReqID);
 
-                                        if (iFlag == "E")
+                                        if (sFlag == "E")
                                         {
                                             FT.LogWriter.WriteLog("ProcessSendData.aspx", "CreateFundAllocationRequest", "Error occurred while processing the request", "PG");
                                             Response.Redirect("Error.aspx", false);
                                             break;
                                         }
-                                        else if (iFlag == "Y")
+                                        else if (sFlag == "Y")
                                         {
-                                            iFlag = "Y";
+                                            sFlag = "Y";
                                             CreateFundAllocationTable(sInputUserId, sInputGroupId);
                                             break;
                                         }
                                         else
                                         {
-                                            iFlag = "N";
+                                            sFlag = "N";
                                         }
                                     }
 
-                                    if (iFlag == "N")
+                                    if (sFlag == "N")
                                     {
                                         FT.LogWriter.WriteLog("ProcessSendData.aspx", "CreateFundAllocationRequest", "No data found", "PG");
                                         Response.Redirect("Error.aspx", false);
@@ -2431,9 +2431,9 @@ namespace FT.PaymentGateway
                     intSegmentId = Convert.ToInt32(dtMarketSegment.Rows[0]["nMarketSegmentId"]);
                 }
 
-                string sync = FT.TradingBL.Reports.GenerateRMSQSReqForMarginReport(strOdinConnection, strClientId, strGroupId, strClientCode, strGroupCode, strQueuePath,
+                string sQueueWriteFlag = FT.TradingBL.Reports.GenerateRMSQSReqForMarginReport(strOdinConnection, strClientId, strGroupId, strClientCode, strGroupCode, strQueuePath,
                    objUser.ManagerVersion, iRequestToFV, 7, intSegmentId, 0);
-                if (sync == "Y")
+                if (sQueueWriteFlag == "Y")
                     {
                         System.Threading.Thread.Sleep(1000);
 
@@ -2465,17 +2465,17 @@ namespace FT.PaymentGateway
         {
             try
             {
-                string ss1;
+                string sToday;
                 int ssMonth, ssDay, ssYear;
                 long nToday;
                 Database oDB;
                 Object objAmount;
 
                 DateTime systemDate = System.DateTime.Now;
-                ss1 = systemDate.ToString("MM/dd/yyyy");
-                ssMonth = Convert.ToInt32(ss1.Substring(0, 2));
-                ssDay = Convert.ToInt32(ss1.Substring(3, 2));
-                ssYear = Convert.ToInt32(ss1.Substring(6, 4));
+                sToday = systemDate.ToString("MM/dd/yyyy");
+                ssMonth = Convert.ToInt32(sToday.Substring(0, 2));
+                ssDay = Convert.ToInt32(sToday.Substring(3, 2));
+                ssYear = Convert.ToInt32(sToday.Substring(6, 4));
                 nToday = (ssYear * 100 + ssMonth) * 100 + ssDay;
 
                 oDB = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true);
