@@ -4,7 +4,7 @@ using Xunit;
 
 namespace PaymentGateway.Tests;
 
-/// <summary>What the page adds to a plain payment for particular banks (issue 6).</summary>
+/// <summary>What the page adds to a plain payment for particular banks.</summary>
 public class BankDetailsTests
 {
     static async Task<(string Html, Dictionary<string, string> Fields, string Ref)> Pay(string bank, params string[] with)
